@@ -22,7 +22,27 @@ namespace AmebaSetup
 
         public static RhinoStatus RhinoExist()
         {
-            return RhinoStatus.Fine;
+            var status = RhinoStatus.Uninstall;
+            foreach (var item in new int[] { 6, 7 })
+            {
+                using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+                {
+                    using (var key = baseKey.OpenSubKey($@"SOFTWARE\McNeel\Rhinoceros\{item}.0\Install"))
+                    {
+                        var exe = key?.GetValue("Path") is string folder ? Path.Combine(folder, "Rhino.exe") : null;
+                        if (exe != null && File.Exists(exe))
+                        {
+                            var info = System.Diagnostics.FileVersionInfo.GetVersionInfo(exe);
+                            if (new System.Version(info.FileMajorPart, info.FileMinorPart) >= new System.Version(6, 7))
+                            {
+                                return RhinoStatus.Fine;
+                            }
+                            status = RhinoStatus.Low;
+                        }
+                    }
+                }
+            }
+            return status;
         }
         /// <summary>
         /// Registers the plug-in for Rhino 6 and 7; a version whose Plug-ins key is absent is
