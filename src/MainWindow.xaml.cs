@@ -112,11 +112,7 @@ namespace AmebaSetup
                 }
                 else if (count == 1)
                 {
-                    // Must run while user.Content still holds the ReadyInstallControl, because
-                    // SetLicense reads the edition from it; swapping the content first would skip
-                    // the write.
-                    SetLicense();
-
+                    var ready = user.Content;
                     var win = new WhileInstallControl();
                     this.Dispatcher.Invoke(() =>
                     {
@@ -134,6 +130,11 @@ namespace AmebaSetup
                             this.Dispatcher.Invoke(() =>
                             {
                                 next.Visibility = Visibility.Visible;
+                                // Run() deletes the install folder before it unpacks, so the edition
+                                // file is written only now; SetLicense reads the edition from the
+                                // ReadyInstallControl, so that page is put back as the content first.
+                                user.Content = ready;
+                                SetLicense();
                                 user.Content = new FinishedUserControl();
                                 next.Content = "Finish";
                                 cancel.IsEnabled = false;
