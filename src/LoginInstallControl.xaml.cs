@@ -32,7 +32,7 @@ namespace AmebaSetup
         public LoginInstallControl(MainWindow window)
         {
             InitializeComponent();
-            string chinesePath = Path.Combine(@"C:\Program Files", "Ameba");
+            string chinesePath = Path.Combine(@"C:\Program Files", "Ameba2");
             Directory.CreateDirectory(chinesePath);
             setup.Content = chinesePath;
             window.next.IsEnabled = false;

@@ -23,8 +23,8 @@ namespace AmebaSetup
 
 
         /// <summary>
-        /// Wizard step: 0 on the welcome page, 1 on the edition page. Static, so it is shared by
-        /// all windows.
+        /// Wizard step: 0 on the welcome page, 1 on the login page, 2 on the edition page. Static,
+        /// so it is shared by all windows.
         /// </summary>
         static int count = 0;
 
@@ -52,6 +52,10 @@ namespace AmebaSetup
             if ((sender as Button).Content.ToString() != "Finish")
             {
                 if (count == 0)
+                {
+                    user.Content = new LoginInstallControl(this);
+                }
+                else if (count == 1)
                 {
                     // Process names are matched without the .exe extension.
                     var processes = Process.GetProcessesByName("Rhino");
@@ -105,12 +109,12 @@ namespace AmebaSetup
                         }
                     }
 
-                    // Registration happens on leaving the welcome page, before any files are
+                    // Registration happens on leaving the login page, before any files are
                     // unpacked.
                     ReadyInstallControl.WriteInstallInfoReg();
                     user.Content = ready;
                 }
-                else if (count == 1)
+                else if (count == 2)
                 {
                     var ready = user.Content;
                     var win = new WhileInstallControl();
@@ -160,7 +164,7 @@ namespace AmebaSetup
 
                 }
                 // Reached only when no early return fired, so declining the Rhino prompt keeps the
-                // wizard on step 0.
+                // wizard on step 1.
                 count++;
             }
             else
