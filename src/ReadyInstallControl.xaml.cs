@@ -62,7 +62,7 @@ namespace AmebaSetup
                         {
                             // CreateSubKey opens an existing key, so rerunning overwrites the
                             // values instead of failing.
-                            var subkey = key.CreateSubKey(guid);
+                            using var subkey = key.CreateSubKey(guid);
                             subkey.SetValue("FileName", rhino, Microsoft.Win32.RegistryValueKind.String);
                             subkey.SetValue("Name", "Ameba2", Microsoft.Win32.RegistryValueKind.String);
                             subkey.SetValue("InstallSerialNumber", 1, Microsoft.Win32.RegistryValueKind.DWord);
