@@ -32,9 +32,9 @@ namespace AmebaSetup
         public LoginInstallControl(MainWindow window)
         {
             InitializeComponent();
-            string chinesePath = Path.Combine(@"C:\Program Files", "Ameba2");
-            Directory.CreateDirectory(chinesePath);
-            setup.Content = chinesePath;
+            string installPath = Path.Combine(@"C:\Program Files", "Ameba2");
+            Directory.CreateDirectory(installPath);
+            setup.Content = installPath;
             window.next.IsEnabled = false;
             this.window = window;
         }

@@ -15,9 +15,9 @@ namespace AmebaSetup
         public ReadyInstallControl()
         {
             InitializeComponent();
-            var chinesePath = Path.Combine(@"C:\Program Files", "Ameba2");
-            Directory.CreateDirectory(chinesePath);
-            setup.Content = chinesePath;
+            var installPath = Path.Combine(@"C:\Program Files", "Ameba2");
+            Directory.CreateDirectory(installPath);
+            setup.Content = installPath;
         }
 
         public static RhinoStatus RhinoExist()

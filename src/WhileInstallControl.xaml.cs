@@ -23,8 +23,8 @@ namespace AmebaSetup
         {
             return new TaskFactory().StartNew(() =>
             {
-                var chinesePath = Path.Combine(@"C:\Program Files", "Ameba2");
-                var folder = new DirectoryInfo(chinesePath);
+                var installPath = Path.Combine(@"C:\Program Files", "Ameba2");
+                var folder = new DirectoryInfo(installPath);
 
                 // The whole folder is deleted first, so leftovers from an earlier install that are
                 // not in the archive are removed.
