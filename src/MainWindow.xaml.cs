@@ -58,21 +58,21 @@ namespace AmebaSetup
                 else if (count == 1)
                 {
                     // Process names are matched without the .exe extension.
-                    var processes = Process.GetProcessesByName("Rhino");
-                    var processes1 = Process.GetProcessesByName("AmebaForm");
+                    var rhinoProcesses = Process.GetProcessesByName("Rhino");
+                    var amebaFormProcesses = Process.GetProcessesByName("AmebaForm");
 
                     // AmebaForm processes are killed only when Rhino is also running and the user
                     // agrees.
-                    if (processes.Count() != 0)
+                    if (rhinoProcesses.Count() != 0)
                     {
                         if (MessageBox.Show("Rhino.exe is running, is this process closed and the installation continues?", "waring", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                         {
-                            foreach (var process in processes)
+                            foreach (var process in rhinoProcesses)
                             {
                                 process.Kill();
                             }
 
-                            foreach (var process in processes1)
+                            foreach (var process in amebaFormProcesses)
                             {
                                 process.Kill();
                             }
@@ -84,10 +84,10 @@ namespace AmebaSetup
                     }
 
                     var ready = new ReadyInstallControl();
-                    var i = ReadyInstallControl.RhinoExist();
+                    var status = ReadyInstallControl.RhinoExist();
                     // Both blocking statuses mark the wizard finished before closing so
                     // Window_Closing does not ask again.
-                    if (i == RhinoStatus.Uninstall)
+                    if (status == RhinoStatus.Uninstall)
                     {
                         if (MessageBox.Show(this, "Please install Rhino 6.7 or higher first", "Waring", MessageBoxButton.OK, MessageBoxImage.Question) == MessageBoxResult.OK)
                         {
@@ -98,7 +98,7 @@ namespace AmebaSetup
                     }
                     else
                     {
-                        if (i == RhinoStatus.Low)
+                        if (status == RhinoStatus.Low)
                         {
                             if (MessageBox.Show(this, "Please update your Rhino, need Rhino 6.7 or higher", "Waring", MessageBoxButton.OK, MessageBoxImage.Question) == MessageBoxResult.OK)
                             {
@@ -195,8 +195,7 @@ namespace AmebaSetup
                 try
                 {
                     using HttpClient client = new HttpClient();
-                    var k = client.GetAsync("https://portal.example/Api/GetInstall");
-                    k.Wait();
+                    client.GetAsync("https://portal.example/Api/GetInstall").Wait();
 
                 }
                 catch (Exception)
@@ -210,25 +209,24 @@ namespace AmebaSetup
                 if (user.Content is ReadyInstallControl c)
                 {
                     var path = Path.Combine(@"C:\Program Files\Ameba2", "Ameba_Info.xml");
-                    var info = new FileInfo(path);
                     XmlDocument document = new XmlDocument();
 
-                    XmlElement ele = document.CreateElement("Fragment");
-                    ele.SetAttribute("name", "Settings");
-                    document.AppendChild(ele);
+                    XmlElement fragment = document.CreateElement("Fragment");
+                    fragment.SetAttribute("name", "Settings");
+                    document.AppendChild(fragment);
 
-                    XmlElement ele1 = document.CreateElement("License");
+                    XmlElement license = document.CreateElement("License");
                     // An unchecked or null Normal selection is saved as Pro.
                     if (c.normal.IsChecked.GetValueOrDefault())
                     {
-                        ele1.InnerText = "Normal";
+                        license.InnerText = "Normal";
                     }
                     else
                     {
-                        ele1.InnerText = "Pro";
+                        license.InnerText = "Pro";
                     }
-                    ele.AppendChild(ele1);
-                    document.Save(info.FullName);
+                    fragment.AppendChild(license);
+                    document.Save(path);
                 }
             }
             catch (Exception e)
