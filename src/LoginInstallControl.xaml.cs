@@ -45,13 +45,13 @@ namespace AmebaSetup
             HttpClientHandler handler = new HttpClientHandler() { UseCookies = false, AllowAutoRedirect = false };
             using var client = new HttpClient(handler);
             string username = "";
-            string passwordK = "";
+            string passwordText = "";
             // The handler already runs on the UI thread, so this delegate executes inline before
             // the request is built.
             this.Dispatcher.Invoke(delegate
             {
                 username = user.Text;
-                passwordK = password.Password;
+                passwordText = password.Password;
             });
 
             var tokenRequest = new PasswordTokenRequest()
@@ -61,7 +61,7 @@ namespace AmebaSetup
                 ClientId = "YOUR_CLIENT_ID",
                 ClientSecret = "YOUR_CLIENT_SECRET",
                 UserName = username,
-                Password = passwordK,
+                Password = passwordText,
                 Scope = "openid profile"
             };
 
@@ -95,9 +95,9 @@ namespace AmebaSetup
             }
 
             _token = response.AccessToken;
-            var profilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            var programDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
-            var path = Path.Combine(profilePath, "Ameba");
+            var path = Path.Combine(programDataPath, "Ameba");
             Directory.CreateDirectory(path);
 
             // Any earlier token file is replaced, so only the latest login is kept.
@@ -111,7 +111,7 @@ namespace AmebaSetup
             using (var fs = tokenInfo.Create())
             using (var bw = new BinaryWriter(fs))
             {
-                bw.Write(username!);
+                bw.Write(username);
                 bw.Write(_token);
                 bw.Write(response.ExpiresIn);
             }
