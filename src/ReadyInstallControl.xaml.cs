@@ -52,7 +52,7 @@ namespace AmebaSetup
         {
             foreach (var item in new int[] { 6,7})
             {
-                var rhino = Path.Combine(@"C:\Program Files", "Ameba2", "Ameba2.rhp");
+                var rhino = System.IO.Path.Combine(@"C:\Program Files", "Ameba2", "Ameba2.rhp");
                 // The 64-bit view keeps a 32-bit process from being redirected to WOW6432Node.
                 using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
                 {

@@ -38,7 +38,7 @@ namespace AmebaSetup
 
                 var stream = new MemoryStream(Resource1.Ameba);
                 double v = 5;
-                using var ar = new ZipArchive(stream, ZipArchiveMode.Read);
+                using var ar = new System.IO.Compression.ZipArchive(stream, ZipArchiveMode.Read);
                 // Progress starts at 5 and each file entry adds 95/count; 19 entries give 5 each.
                 // Directory entries are counted but add nothing.
                 var avg = 95.0 / ar.Entries.Count;
